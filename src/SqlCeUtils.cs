@@ -290,6 +290,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
         /// The caller owns the returned open connection and must dispose it. With no path, the
         /// primary database is opened.
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static SqlCeConnection GetNewConnection(string filePath = null)
         {
             CallerVerification.ThrowIfCallingMethodIsNotLicensing();
@@ -345,6 +346,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
             command.ExecuteNonQuery();
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetConnectionString(string filePath)
         {
             CallerVerification.ThrowIfCallingMethodIsNotLicensing();
