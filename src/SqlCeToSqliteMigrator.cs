@@ -3,6 +3,8 @@ using System.Data.SqlServerCe;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 
 namespace TELRAVIK.VLM.DatabaseMigrationTool
 {
@@ -20,7 +22,37 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
 
         internal ISQLiteDataStore SQLiteDataStore { get; set; } = new SQLiteDataStore();
 
+        /// <summary>
+        /// With showProgressBar, the wait dialog runs on its own UI thread while the migration runs
+        /// here; it closes itself once the migration has ended, and is gone before this returns.
+        /// </summary>
         public bool Migrate(string sourceDatabasePath, string outputDirectoryPath, bool showProgressBar = false)
+        {
+            if (!showProgressBar)
+            {
+                return MigrateDatabases(sourceDatabasePath, outputDirectoryPath);
+            }
+
+            bool migrationEnded = false;
+            var dialogThread = new Thread(() => Application.Run(new MigrationWaitDialogDesigner(
+                ResourceStrings.ResourceStrings.DatabaseMigrationWaitDialogMessage,
+                ResourceStrings.ResourceStrings.DatabaseMigrationWaitDialogCaption,
+                () => Volatile.Read(ref migrationEnded))));
+            dialogThread.SetApartmentState(ApartmentState.STA);
+            dialogThread.IsBackground = true;
+            dialogThread.Start();
+            try
+            {
+                return MigrateDatabases(sourceDatabasePath, outputDirectoryPath);
+            }
+            finally
+            {
+                Volatile.Write(ref migrationEnded, true);
+                dialogThread.Join();
+            }
+        }
+
+        private bool MigrateDatabases(string sourceDatabasePath, string outputDirectoryPath)
         {
             Console.WriteLine(ResourceStrings.ResourceStrings.DatabaseMigrationToolMigrationStartedMessage);
 

@@ -10,13 +10,17 @@ namespace DevExpress.XtraEditors
     }
 
     /// <summary>
-    /// A progress bar that runs a marquee until it is removed.
+    /// A progress bar that keeps moving while its form is open. Mono draws no marquee without
+    /// visual styles, so the bar fills again and again instead.
     /// </summary>
     public class MarqueeProgressBarControl : ProgressBar, ISupportInitialize
     {
+        private readonly Timer marqueeTimer = new Timer { Interval = 50 };
+
         public MarqueeProgressBarControl()
         {
-            Style = ProgressBarStyle.Marquee;
+            marqueeTimer.Tick += (sender, e) => Value = (Value + 5) % (Maximum + 1);
+            marqueeTimer.Start();
         }
 
         public ISupportInitialize Properties { get { return this; } }
@@ -29,6 +33,13 @@ namespace DevExpress.XtraEditors
 
         void ISupportInitialize.EndInit()
         {
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                marqueeTimer.Dispose();
+            base.Dispose(disposing);
         }
     }
 }
