@@ -28,10 +28,12 @@ namespace System.Data.SqlServerCe
             set
             {
                 commandText = value;
-                // ROWGUIDCOL would become part of SQLite's column type and hide uniqueidentifier,
-                // which is what makes those columns read back as Guid.
-                inner.CommandText = value?.Replace("ROWGUIDCOL", "")
-                    .Replace("INFORMATION_SCHEMA.TABLES", "(SELECT name AS TABLE_NAME FROM sqlite_master WHERE type = 'table')");
+                // A ROWGUIDCOL column gets a new id when an insert leaves it out. The keyword itself
+                // would become part of SQLite's column type and hide uniqueidentifier, which is what
+                // makes those columns read back as Guid. Bit literals become SQLite's 1 and 0.
+                inner.CommandText = value?.Replace("ROWGUIDCOL", "DEFAULT (randomblob(16))")
+                    .Replace("INFORMATION_SCHEMA.TABLES", "(SELECT name AS TABLE_NAME FROM sqlite_master WHERE type = 'table')")
+                    .Replace("'TRUE'", "1").Replace("'FALSE'", "0");
             }
         }
 
@@ -39,9 +41,27 @@ namespace System.Data.SqlServerCe
 
         public SqlCeParameterCollection Parameters { get; }
 
+        /// <summary>
+        /// A failed statement is reset, so the command can run again with new parameter values.
+        /// </summary>
         public int ExecuteNonQuery()
         {
-            return Translate(() => inner.ExecuteNonQuery());
+            try
+            {
+                return Translate(() => inner.ExecuteNonQuery());
+            }
+            catch (SqlCeException)
+            {
+                try
+                {
+                    inner.Reset();
+                }
+                catch (SQLiteException)
+                {
+                    // The reset reports the same failure once more.
+                }
+                throw;
+            }
         }
 
         public DbDataReader ExecuteReader()
