@@ -33,7 +33,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool.Tests
         }
 
         [Fact]
-        public void WaitDialogShowsWhileMigratingAndClosesItself()
+        public async Task WaitDialogShowsWhileMigratingAndClosesItself()
         {
             string source = TestDatabases.NewFolder(), output = TestDatabases.NewFolder();
             string primary = TestDatabases.CreatePrimaryWithArchive(source);
@@ -41,8 +41,8 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool.Tests
 
             var migration = Task.Run(() => TestDatabases.Capture(() => new SqlCeToSqliteMigrator { SQLiteDataStore = dataStore }.Migrate(primary, output, true)));
 
-            Assert.True(migration.Wait(TimeSpan.FromSeconds(60)), "The wait dialog did not close.");
-            Assert.True(migration.Result.Item1);
+            Assert.True(migration == await Task.WhenAny(migration, Task.Delay(TimeSpan.FromSeconds(60))), "The wait dialog did not close.");
+            Assert.True((await migration).Item1);
             Assert.Equal("Database Migration|Please wait while your database is being migrated", dataStore.Shown);
             Assert.Empty(Application.OpenForms.OfType<MigrationWaitDialogDesigner>());
         }
