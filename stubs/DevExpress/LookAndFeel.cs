@@ -34,7 +34,7 @@ namespace DevExpress.LookAndFeel
 {
     public class UserLookAndFeel
     {
-        public const string DefaultSkinName = "DevExpress Style";
+        private const string DefaultSkinName = "DevExpress Style";
 
         private string skinName = DefaultSkinName;
 
