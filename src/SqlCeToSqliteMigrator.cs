@@ -67,8 +67,8 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
 
                 // Every destination is checked before anything is written.
                 var archives = SqlCeUtilsAdapter.GetLinkedArchiveDatabases(sourceConnection).ToList();
-                string primaryDestination = Path.Combine(outputDirectoryPath, Path.GetFileName(sourceDatabasePath));
-                if (File.Exists(primaryDestination) || archives.Any(archive => File.Exists(Path.Combine(outputDirectoryPath, Path.GetFileName(archive.FilePath)))))
+                string primaryDestination = GetDestinationPath(outputDirectoryPath, sourceDatabasePath);
+                if (File.Exists(primaryDestination) || archives.Any(archive => File.Exists(GetDestinationPath(outputDirectoryPath, archive.FilePath))))
                 {
                     Console.WriteLine(ResourceStrings.ResourceStrings.DatabaseMigrationToolFileDuplicateMessage);
                     return false;
@@ -87,7 +87,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
                     foreach (var archive in archives)
                     {
                         Console.WriteLine(ResourceStrings.ResourceStrings.DatabaseMigrationToolArchiveMigrationStartedMessage);
-                        string archiveDestination = Path.Combine(outputDirectoryPath, Path.GetFileName(archive.FilePath));
+                        string archiveDestination = GetDestinationPath(outputDirectoryPath, archive.FilePath);
                         var archiveInfo = SQLiteUtilsAdapter.CreateEmptyArchiveDatabase(archive.Id, archive.NewestEndDate, archiveDestination);
 
                         SqlCeConnection archiveSourceConnection = SqlCeUtilsAdapter.GetNewConnection(archive.FilePath);
@@ -123,6 +123,14 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
 
             Console.WriteLine(ResourceStrings.ResourceStrings.DatabaseMigrationToolMigrationCompletedMessage);
             return true;
+        }
+
+        /// <summary>
+        /// Each database keeps its file name in the output folder.
+        /// </summary>
+        private static string GetDestinationPath(string outputDirectoryPath, string sourcePath)
+        {
+            return Path.Combine(outputDirectoryPath, Path.GetFileName(sourcePath));
         }
 
         /// <summary>

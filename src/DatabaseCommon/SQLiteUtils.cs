@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using TELRAVIK.VLM.DatabaseMigrationTool;
 
 namespace TELRAVIK.VLM.DatabaseCommon
@@ -26,12 +24,12 @@ namespace TELRAVIK.VLM.DatabaseCommon
 
         public static Version CurrentVersion
         {
-            get { return Assembly.GetExecutingAssembly().GetName().Version; }
+            get { return SqlCeUtils.CurrentVersion; }
         }
 
         public static string FormatString(string format, params object[] args)
         {
-            return string.Format(CultureInfo.InvariantCulture, format, args);
+            return SqlCeUtils.FormatString(format, args);
         }
 
         /// <summary>
