@@ -24,8 +24,8 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
 
         public int ValidateArgumentsAndMigrate(string[] args)
         {
-            // This throws on bad input instead of returning an error code. Only IO and
-            // invalid-operation failures during the migration are turned into exit code 1.
+            // This throws on bad input instead of returning an error code. A refused migration,
+            // and IO and invalid-operation failures during it, are turned into exit code 1.
             ValidateInputs(args);
 
             string sourceDatabaseFile = args[0];
@@ -35,7 +35,10 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
             {
                 // The output folder must already exist, because ValidateInputs checks for it
                 // instead of creating it.
-                DatabaseMigrator.Migrate(sourceDatabaseFile, outputDirectory, _showProgressBar);
+                if (!DatabaseMigrator.Migrate(sourceDatabaseFile, outputDirectory, _showProgressBar))
+                {
+                    return 1;
+                }
             }
             catch (Exception ex) when (ex is IOException || ex is InvalidOperationException)
             {

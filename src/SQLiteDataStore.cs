@@ -16,7 +16,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
         /// </summary>
         public void AddLinkedDatabase(SQLiteConnection sqliteConnection,  ArchiveDatabaseInfo databaseInfo)
         {
-            var command = sqliteConnection.CreateCommand();
+            using (var command = sqliteConnection.CreateCommand())
             using (command.Transaction = sqliteConnection.BeginTransaction())
             {
                 //Primary dataBase is still the dataBase that must be opened by VLM.exe.
@@ -51,7 +51,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
                     if (type == "Guid")
                         val = val.ToString();
                     else if (type == "DateTime")
-                        val = DateTime.Parse(val.ToString()).Ticks;
+                        val = ((DateTime)val).Ticks;
                     else if (dataReader.GetName(i) == "VlmVersion")
                         val = SQLiteUtils.CurrentVersion.ToString();
 
@@ -69,7 +69,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
 
         public void ClearTable(SQLiteConnection sqliteConnection, string tableName)
         {
-            var command = sqliteConnection.CreateCommand();
+            using (var command = sqliteConnection.CreateCommand())
             using (command.Transaction = sqliteConnection.BeginTransaction())
             {
                 // Double quotes in the name are doubled so it stays a single quoted identifier.

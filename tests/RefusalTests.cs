@@ -50,6 +50,19 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool.Tests
         }
 
         [Fact]
+        public void RefusedMigrationExitsWithOne()
+        {
+            string source = TestDatabases.NewFolder(), output = TestDatabases.NewFolder();
+            string primary = TestDatabases.CreatePrimaryWithArchive(source);
+            File.WriteAllText(Path.Combine(output, "nivlm.dat"), "keep");
+
+            var result = TestDatabases.Run(primary, output);
+
+            Assert.Equal(1, result.Item1);
+            Assert.Contains("A database at the provided file path already exists.", result.Item2);
+        }
+
+        [Fact]
         public void FullDiskIsReported()
         {
             string source = TestDatabases.NewFolder(), output = TestDatabases.NewFolder();

@@ -16,7 +16,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool.Tests
     {
         public static readonly Guid LicenseId = Guid.NewGuid();
         public static readonly Guid ArchiveId = Guid.NewGuid();
-        public static readonly DateTime CheckoutTime = new DateTime(2020, 1, 2, 3, 4, 5);
+        public static readonly DateTime CheckoutTime = new DateTime(2020, 1, 2, 3, 4, 5, 678);
         public const string ArchiveFileName = "nivlm-archive-1.dat";
 
         private static readonly string Root = Path.Combine(Path.GetTempPath(), "DatabaseMigrationTool.Tests");
