@@ -47,11 +47,10 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
                     object val = dataReader[i];
                     // Guids become text and DateTimes become ticks, matching how this store writes
                     // ids and dates elsewhere.
-                    string type = val.GetType().Name;
-                    if (type == "Guid")
+                    if (val is Guid)
                         val = val.ToString();
-                    else if (type == "DateTime")
-                        val = ((DateTime)val).Ticks;
+                    else if (val is DateTime dateTime)
+                        val = dateTime.Ticks;
                     else if (dataReader.GetName(i) == "VlmVersion")
                         val = SQLiteUtils.CurrentVersion.ToString();
 
