@@ -17,7 +17,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
         SQLiteConnection GetNewConnection(string filePath);
 
         /// <summary>
-        /// Recreates the primary database tables from the SchemaHelper classes. This does not create the archive
+        /// Recreates the primary database tables from SqlCeDatabaseSchema. This does not create the archive
         /// database tables.
         /// </summary>
         /// <param name="filePath">Path of the destination SQLite file</param>

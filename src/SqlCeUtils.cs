@@ -202,7 +202,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
                     command.ExecuteNonQuery();
                 }
 
-                // Add the my new DatabaseInfo record
+                // Add the new DatabaseInfo record
                 InsertDatabaseInfoRecord(command, Guid.NewGuid(), DateTime.UtcNow, null, DatabaseType.Primary);
                 // InsertDatabaseInfoRecord leaves its parameters on the command; they must be
                 // cleared before the next statement reuses it.
@@ -334,7 +334,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
             // just store DateTime.Ticks.
             var oldestDb = oldestDate.AsDBNullable();
             if (oldestDb != DBNull.Value)
-                oldestDb = new DateTime((long)oldestDate.AsDBNullable());
+                oldestDb = new DateTime((long)oldestDb);
             command.Parameters.Add("@OldestEndDateInDatabase", SqlDbType.DateTime).Value = oldestDb;
 
             var newestDb = newestDate.AsDBNullable();
@@ -393,7 +393,7 @@ namespace TELRAVIK.VLM.DatabaseMigrationTool
             }
             
             // Rows whose key already exists are skipped and return 0 instead of aborting the copy.
-            return SqlCeUtils.ExecuteNonQueryAndIgnoreExceptions(cmd, SqlCeNativeError.KeyDuplicate);
+            return cmd.ExecuteNonQueryAndIgnoreExceptions(SqlCeNativeError.KeyDuplicate);
         }
         public static void ShrinkDatabase(string databasePath)
         {
